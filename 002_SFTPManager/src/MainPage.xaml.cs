@@ -9,11 +9,6 @@ using System.Net.Sockets;
 using Renci.SshNet;
 using Renci.SshNet.Common;
 using Renci.SshNet.Sftp;
-using Android;
-using Android.Content;
-using Android.Runtime;
-using Android.OS;
-using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.InAppBilling;
@@ -50,6 +45,9 @@ namespace SFTP_Manager
         public MainPage()
         {
             InitializeComponent();
+            // The toolbar starts disabled; XAML can't set a ToolbarItem's IsEnabled.
+            foreach (var toolbarItem in ToolbarItems)
+                toolbarItem.IsEnabled = false;
 
             // Check login data used for automatic login.
             credential = LoginPage.LoadCredential();
@@ -73,8 +71,8 @@ namespace SFTP_Manager
             sftpView.FileSystemView.ItemSelected += fileSystemView_ItemSelected;
             loadingView.CancelButtonClick += (s, e) =>
             {
-                // Cancels whatever token source the running operation last created. The handler
-                // does nothing to restart or replace it.
+                // Cancels the token source of the running operation, made when its Cancel button
+                // was shown.
                 cancellationTokenSource.Cancel();
             };
             buttonAddress.Clicked += buttonAddress_Clicked;
@@ -278,6 +276,7 @@ namespace SFTP_Manager
 
         async Task LockUILoadingAsync(bool extraText = true, bool progress = true)
         {
+            cancellationTokenSource = new CancellationTokenSource();
             await OnMainThreadAsync(() =>
             {
                 loadingView.IsProcessingTextVisible = true;
@@ -786,7 +785,7 @@ namespace SFTP_Manager
                     return;
                 // The folder is added to the list before the server call. The new entry therefore
                 // appears even if CreateDirectory then fails.
-                var path = sftpClientMetadata.Path + response.folderName;
+                var path = NetworkResource.GetFullPath(sftpClientMetadata.Path, response.folderName);
                 await OnMainThreadAsync(() =>
                 {
                     var name = new Binding(".");
@@ -925,19 +924,15 @@ namespace SFTP_Manager
                             await OnMainThreadAsync(() => loadingView.ProcessingText = "Copying: " + item.FullName).ConfigureAwait(false);
                         else
                             await OnMainThreadAsync(() => loadingView.ProcessingText = "Moving: " + item.FullName).ConfigureAwait(false);
-                        // For every item, NavigateToPath receives the target computed from the
-                        // source path and the current folder. A move then renames the source to
-                        // current path + "/" + name.
-                        await Task.Run(() => NavigateToPath(sftpClient, NetworkResource.ToTarget(item.FullName, sftpClientMetadata.Path))).ConfigureAwait(false);
-                        if (sftpClientMetadata.IsCopy != true)
-                            await Task.Run(() => sftpClient.RenameFile(item.FullName, sftpClientMetadata.Path + "/" + item.Name)).ConfigureAwait(false);
+                        // Every item lands in the current folder under its own name: a copy keeps
+                        // the source, a move renames it.
+                        if (sftpClientMetadata.IsCopy == true)
+                            await sftpClient.CopyAsync(item.FullName, sftpClientMetadata.Path, cancellationTokenSource.Token).ConfigureAwait(false);
+                        else
+                            await sftpClient.MoveAsync(item, sftpClientMetadata.Path, cancellationTokenSource.Token).ConfigureAwait(false);
                     }
-                    // After a move the listing is reloaded, because items arrived in the current
-                    // folder. After a copy only the loading texts are cleared.
-                    if (sftpClientMetadata.IsCopy != true)
-                        await NavigateAsync(sftpClientMetadata.Path).ConfigureAwait(false);
-                    else
-                        await UnlockUILoadingAsync().ConfigureAwait(false);
+                    // The listing is reloaded, because items arrived in the current folder.
+                    await NavigateAsync(sftpClientMetadata.Path).ConfigureAwait(false);
                     await UnlockUIAsync().ConfigureAwait(false);
                 }
                 catch (NotImplementedException)
@@ -995,10 +990,7 @@ namespace SFTP_Manager
                     foreach (var item in selectedItems)
                     {
                         await OnMainThreadAsync(() => loadingView.ProcessingText = "Deleting: " + item.FullName).ConfigureAwait(false);
-                        if (item.Type == FileSystemItem.ItemType.Folder)
-                            await Task.Run(() => DeleteDirectoryWithContent(sftpClient, item.FullName)).ConfigureAwait(false);
-                        else
-                            await Task.Run(() => sftpClient.Delete(item.FullName)).ConfigureAwait(false);
+                        await sftpClient.DeleteAsync(item.FullName, cancellationTokenSource.Token).ConfigureAwait(false);
                     }
                     await NavigateAsync(sftpClientMetadata.Path).ConfigureAwait(false);
                 }
@@ -1057,19 +1049,7 @@ namespace SFTP_Manager
                     foreach (var item in selectedItems)
                     {
                         await OnMainThreadAsync(() => loadingView.ProcessingText = "Download: " + item.FullName).ConfigureAwait(false);
-                        if (item.Type == FileSystemItem.ItemType.Folder)
-                        {
-                            // Remote paths are rebuilt from the current folder and the item name
-                            // rather than from the item's FullName.
-                            var remotePath = sftpClientMetadata.Path + "/" + item.Name;
-                            await Task.Run(() => DownloadDirectory(sftpClient, remotePath, localPath)).ConfigureAwait(false);
-                        }
-                        else
-                        {
-                            var remotePath = sftpClientMetadata.Path + "/" + item.Name;
-                            var localFilePath = localPath + "/" + item.Name;
-                            await Task.Run(() => DownloadFile(sftpClient, remotePath, localFilePath)).ConfigureAwait(false);
-                        }
+                        await sftpClient.DownloadAsync(item.FullName, localPath, cancellationTokenSource.Token, loadingView).ConfigureAwait(false);
                     }
                     await OnMainThreadAsync(() => frameContent.Content = sftpView).ConfigureAwait(false);
                 }
@@ -1148,8 +1128,8 @@ namespace SFTP_Manager
                         var localPath = file.FullName;
                         // Each local file keeps its name in the current remote folder. Example:
                         // "/sdcard/a.txt" uploaded into "/home" becomes "/home/a.txt".
-                        var remotePath = sftpClientMetadata.Path + "/" + NetworkResource.Name(localPath);
-                        await Task.Run(() => UploadFile(sftpClient, localPath, remotePath)).ConfigureAwait(false);
+                        var remotePath = sftpClientMetadata.Path + "/" + NetworkResource.GetName(localPath);
+                        await sftpClient.UploadAsync(remotePath, localPath, loadingView, cancellationTokenSource.Token).ConfigureAwait(false);
                     }
                     await NavigateAsync(sftpClientMetadata.Path).ConfigureAwait(false);
                 }
@@ -1218,10 +1198,9 @@ namespace SFTP_Manager
                 }).ConfigureAwait(false);
                 // The chosen local folder is recreated under its own name inside the current
                 // remote folder.
-                var remotePath = sftpClientMetadata.Path + "/" + NetworkResource.Name(folder.FullName);
                 try
                 {
-                    await UploadDirectory(sftpClient, folder.FullName, remotePath).ConfigureAwait(false);
+                    await sftpClient.UploadAsync(sftpClientMetadata.Path, folder.FullName, CancellationToken.None, loadingView).ConfigureAwait(false);
                     await NavigateAsync(sftpClientMetadata.Path).ConfigureAwait(false);
                 }
                 catch (NotImplementedException)
@@ -1275,9 +1254,8 @@ namespace SFTP_Manager
         {
             try
             {
-                // The rename item carries its bound FileSystemItem as the command parameter. The
-                // "as string" cast depends on what that parameter actually is.
-                var path = (sender as MenuItem).CommandParameter as string;
+                // The rename item carries its bound FileSystemItem as the command parameter.
+                var item = (sender as MenuItem).CommandParameter as FileSystemItem;
                 (RenamePage.ButtonType result, string newName) = await ViewRenamePageAsync().ConfigureAwait(false);
                 if (result != RenamePage.ButtonType.Ok)
                     return;                
@@ -1285,13 +1263,9 @@ namespace SFTP_Manager
                 await ViewLoadingAsync().ConfigureAwait(false);
                 try
                 {
-                    // The new path joins the normalized parent directory of the old path with the
-                    // normalized new name. The item stays in its folder and only its name changes.
-                    var directory = NetworkResource.NormalizePath(NetworkResource.RemoveName(path));
-                    var name = NetworkResource.NormalizePath(newName);
-                    var newPath = String.Concat(directory, name);
-                    await OnMainThreadAsync(() => loadingView.ProcessingText = path).ConfigureAwait(false);
-                    await Task.Run(() => sftpClient.RenameFile(path, newPath)).ConfigureAwait(false);
+                    // The item stays in its folder and only its name changes.
+                    await OnMainThreadAsync(() => loadingView.ProcessingText = item.FullName).ConfigureAwait(false);
+                    await sftpClient.RenameAsync(item, newName).ConfigureAwait(false);
                     await NavigateAsync(sftpClientMetadata.Path).ConfigureAwait(false);
                 }
                 catch (SftpPathNotFoundException)

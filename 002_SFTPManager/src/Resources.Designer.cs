@@ -95,6 +95,86 @@ namespace SFTP_Manager {
             }
         }
 
+        public string AccessDenied {
+            get {
+                return this.resources.GetString("AccessDenied");
+            }
+        }
+
+        public string ConnectLinkInvalidFormat {
+            get {
+                return this.resources.GetString("ConnectLinkInvalidFormat");
+            }
+        }
+
+        public string ConnectLinkNotSupported {
+            get {
+                return this.resources.GetString("ConnectLinkNotSupported");
+            }
+        }
+
+        public string ConnectionCancelled {
+            get {
+                return this.resources.GetString("ConnectionCancelled");
+            }
+        }
+
+        public string ConnectionLost {
+            get {
+                return this.resources.GetString("ConnectionLost");
+            }
+        }
+
+        public string FileAlreadyExists {
+            get {
+                return this.resources.GetString("FileAlreadyExists");
+            }
+        }
+
+        public string FileMoved {
+            get {
+                return this.resources.GetString("FileMoved");
+            }
+        }
+
+        public string NameInvalidFormat {
+            get {
+                return this.resources.GetString("NameInvalidFormat");
+            }
+        }
+
+        public string NavigatePathNotFound {
+            get {
+                return this.resources.GetString("NavigatePathNotFound");
+            }
+        }
+
+        public string OSFunctionNotEmplemented {
+            get {
+                return this.resources.GetString("OSFunctionNotEmplemented");
+            }
+        }
+
+        public string PathAlreadyExists {
+            get {
+                return this.resources.GetString("PathAlreadyExists");
+            }
+        }
+
+        public string PathNotFound {
+            get {
+                return this.resources.GetString("PathNotFound");
+            }
+        }
+
+        public string PathTooLong {
+            get {
+                return this.resources.GetString("PathTooLong");
+            }
+        }
+
+        public Settings Settings { get; } = new Settings();
+
         private System.Resources.ResourceManager resources = new global::System.Resources.ResourceManager("SFTP_Manager.Droid.Resources.Resources", typeof(MainPage).Assembly);
     }
 }

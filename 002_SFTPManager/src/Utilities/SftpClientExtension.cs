@@ -3,6 +3,7 @@ using Renci.SshNet.Sftp;
 using SFTP_Manager.Views;
 using System;
 using System.IO;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -1,3 +1,4 @@
+using System.Net;
 using Xamarin.Forms;
 
 namespace SFTP_Manager.Utilities

@@ -20,6 +20,7 @@ namespace SFTP_Manager.Views
             }
             else
                 switchIsShowHiddenFile.IsToggled = false;
+            switchAnnonymousLogin.IsToggled = new Settings().AnnonymousLogin;
         }
 
         /// <summary>
@@ -33,6 +34,12 @@ namespace SFTP_Manager.Views
             // Persists immediately so the setting survives an app restart.
             await Application.Current.SavePropertiesAsync().ConfigureAwait(false);
 
+        }
+
+        private async void SwitchAnnonymousLogin_Toggled(object sender, ToggledEventArgs e)
+        {
+            Application.Current.Properties["AnnonymousLogin"] = e.Value;
+            await Application.Current.SavePropertiesAsync().ConfigureAwait(false);
         }
     }
 }
