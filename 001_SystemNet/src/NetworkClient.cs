@@ -67,7 +67,7 @@ namespace System.Net
 
             if (IsConnected)
             {
-                _stream = new NetworkStream(_socket);
+                _stream = _type == Type.Tcp ? new NetworkStream(_socket) : (Stream)new DatagramStream(_socket);
                 Host = ((IPEndPoint)_socket.RemoteEndPoint).Address.ToString();
                 Port = (ushort)((IPEndPoint)_socket.RemoteEndPoint).Port;
                 Input = new NetworkReader(_stream);
@@ -101,7 +101,7 @@ namespace System.Net
                     throw new ConnectException(string.Format("Unable to connect ({0}:{1})", host, port), e);
                 }
 
-                _stream = new NetworkStream(_socket);
+                _stream = _type == Type.Tcp ? new NetworkStream(_socket) : (Stream)new DatagramStream(_socket);
                 Host = host;
                 Port = port;
                 Input = new NetworkReader(_stream);

@@ -29,7 +29,7 @@ namespace System.Net
                 int tmp = Stream.ReadByte();
 
                 if (tmp == -1)
-                    new IOException("Failed to read byte");
+                    throw new IOException("Failed to read byte");
 
                 if (ReadData != null)
                     ReadData(this, new LoadingDataEventArgs(1, 1));
@@ -91,24 +91,10 @@ namespace System.Net
                     readCount++;
                     lastRead.Add(tmp);
 
-                    find = false;
-                    if (before.Length > 0 && tmp == before[0])
-                    {
-                        find = true;
-                        for (var i = 1; i < before.Length; i++)
-                        {
-                            byte data;
-                            data = (byte)Stream.ReadByte();
-                            tmpReadCount++;
-                            readCount++;
-                            lastRead.Add(data);
-                            if (data != before[i])
-                            {
-                                find = false;
-                                break;
-                            }
-                        }
-                    }
+                    // The delimiter is found when the bytes read so far end with it.
+                    find = before.Length > 0 && lastRead.Count >= before.Length;
+                    for (var i = 0; find && i < before.Length; i++)
+                        find = lastRead[lastRead.Count - before.Length + i] == before[i];
 
                     if (ReadData != null)
                         ReadData(this, new LoadingDataEventArgs(tmpReadCount, readCount));

@@ -51,11 +51,11 @@ namespace System.Net
 
                 if (WriteData != null)
                 {
-                    int countToProgress = count - offset;
+                    int countToProgress = count;
                     if (countToProgress > _bufferSize)
                         countToProgress = _bufferSize;
 
-                    WriteData(this, new LoadingDataEventArgs(countToProgress, countToProgress, count - offset));
+                    WriteData(this, new LoadingDataEventArgs(countToProgress, countToProgress, count));
                 }
             }
         }
