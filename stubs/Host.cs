@@ -17,7 +17,7 @@ namespace Host
 {
     public class PlatformServices : SynchronizationContext, IPlatformServices
     {
-        readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        readonly BlockingCollection<(Action action, bool isApp)> queue = new BlockingCollection<(Action, bool)>();
         readonly Thread thread;
         int pending;
 
@@ -26,10 +26,12 @@ namespace Host
             thread = new Thread(() =>
             {
                 SetSynchronizationContext(this);
-                foreach (var action in queue.GetConsumingEnumerable())
+                foreach (var (action, isApp) in queue.GetConsumingEnumerable())
                 {
                     try { action(); }
                     catch (Exception e) { Console.Error.WriteLine(e); }
+                    if (isApp)
+                        LastActivity = DateTime.UtcNow;
                     Interlocked.Decrement(ref pending);
                 }
             }) { IsBackground = true };
@@ -58,7 +60,7 @@ namespace Host
             {
                 try { action(); done.SetResult(true); }
                 catch (Exception e) { done.SetException(e); }
-            });
+            }, false);
             done.Task.GetAwaiter().GetResult();
         }
 
@@ -67,16 +69,14 @@ namespace Host
         /// <summary>
         /// What the app posts; the screen's own calls through Invoke don't count as activity.
         /// </summary>
-        public void BeginInvokeOnMainThread(Action action)
-        {
-            LastActivity = DateTime.UtcNow;
-            Enqueue(action);
-        }
+        public void BeginInvokeOnMainThread(Action action) => Enqueue(action, true);
 
-        void Enqueue(Action action)
+        void Enqueue(Action action, bool isApp)
         {
+            if (isApp)
+                LastActivity = DateTime.UtcNow;
             Interlocked.Increment(ref pending);
-            queue.Add(action);
+            queue.Add((action, isApp));
         }
 
         public bool IsInvokeRequired => Thread.CurrentThread != thread;

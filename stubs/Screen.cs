@@ -25,7 +25,11 @@ namespace Host
             output.Write(Show());
             string line;
             while ((line = input.ReadLine()) != null)
-                output.Write(Enter(line));
+            {
+                Enter(line);
+                output.Write(Show());
+            }
+            WaitIdle();
             Sleep();
         }
 
@@ -33,6 +37,7 @@ namespace Host
         {
             PlatformServices.Init();
             PlatformServices.Alert = null;
+            Message = null;
             Ui.Invoke(() => createApp().SendStart());
             WaitIdle();
         }
@@ -43,17 +48,24 @@ namespace Host
             WaitIdle();
         }
 
-        /// <summary>Runs one line of input once the app is idle or shows the control that the line names, and returns the screen.</summary>
-        public static string Enter(string line)
+        /// <summary>
+        /// Runs one line of input once the app is idle or shows the control that the line names
+        /// (so that Cancel can be tapped while an operation runs), then waits until the app has
+        /// posted nothing for a while.
+        /// </summary>
+        public static void Enter(string line)
         {
             line = line.Trim();
             var words = line.Split(new[] { ' ' }, 2);
             WaitIdle(() => PlatformServices.Alert != null || (Controls().TryGetValue(words[0], out var c) && IsEnabled(c)));
-            string message = null;
-            Ui.Invoke(() => message = Act(line, words));
-            WaitIdle();
-            return (message == null ? "" : message + "\n") + Show();
+            Ui.Invoke(() => Message = Act(line, words));
+            WaitIdle(() => false, false);
         }
+
+        /// <summary>
+        /// What the last line of input was answered with, when it was not taken.
+        /// </summary>
+        public static string Message { get; private set; }
 
         public static string Show()
         {
@@ -63,6 +75,8 @@ namespace Host
                 var page = Application.Current.MainPage;
                 var visible = page is MasterDetailPage m ? m.Detail : page;
                 visible = visible is NavigationPage n ? n.CurrentPage : visible;
+                if (Message != null)
+                    text.AppendLine(Message);
                 text.AppendLine("== " + visible?.Title);
                 Walk(page, (element, line) => text.AppendLine(line));
                 var alert = PlatformServices.Alert;
@@ -72,7 +86,11 @@ namespace Host
             return text.ToString();
         }
 
-        public static void WaitIdle(Func<bool> ready = null)
+        /// <summary>
+        /// Waits until ready() holds, or the app has posted nothing for a while and (when
+        /// untilDone) shows no running activity indicator.
+        /// </summary>
+        public static void WaitIdle(Func<bool> ready = null, bool untilDone = true)
         {
             var end = DateTime.UtcNow.AddMinutes(2);
             while (DateTime.UtcNow < end)
@@ -82,7 +100,7 @@ namespace Host
                 Ui.Invoke(() => isReady = ready != null && ready());
                 if (isReady)
                     return;
-                if (Ui.IsQueueEmpty && DateTime.UtcNow - Ui.LastActivity > TimeSpan.FromMilliseconds(300) && !IsBusy())
+                if (Ui.IsQueueEmpty && DateTime.UtcNow - Ui.LastActivity > TimeSpan.FromMilliseconds(300) && (!untilDone || !IsBusy()))
                     return;
             }
         }
@@ -102,6 +120,7 @@ namespace Host
                 if (line != alert.Accept && line != alert.Cancel)
                     return "Answer the alert with one of its buttons.";
                 PlatformServices.Alert = null;
+            Message = null;
                 alert.SetResult(line == alert.Accept);
                 return null;
             }
