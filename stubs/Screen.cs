@@ -57,7 +57,12 @@ namespace Host
         {
             line = line.Trim();
             var words = line.Split(new[] { ' ' }, 2);
-            WaitIdle(() => PlatformServices.Alert != null || (Controls().TryGetValue(words[0], out var c) && IsEnabled(c)));
+            // A control that the app has only locked for a moment gets a few seconds more.
+            var end = DateTime.UtcNow.AddSeconds(5);
+            var control = (Element)null;
+            do
+                WaitIdle(() => PlatformServices.Alert != null || (Controls().TryGetValue(words[0], out control) && IsEnabled(control)));
+            while (PlatformServices.Alert == null && control != null && !IsEnabled(control) && DateTime.UtcNow < end);
             Ui.Invoke(() => Message = Act(line, words));
             WaitIdle(() => false, false);
         }
@@ -100,7 +105,7 @@ namespace Host
                 Ui.Invoke(() => isReady = ready != null && ready());
                 if (isReady)
                     return;
-                if (Ui.IsQueueEmpty && DateTime.UtcNow - Ui.LastActivity > TimeSpan.FromMilliseconds(300) && (!untilDone || !IsBusy()))
+                if (Ui.IsQueueEmpty && DateTime.UtcNow - Ui.LastActivity > TimeSpan.FromMilliseconds(500) && (!untilDone || !IsBusy()))
                     return;
             }
         }
@@ -172,7 +177,15 @@ namespace Host
             return null;
         }
 
-        static bool IsEnabled(Element control) => control is MenuItem item ? item.IsEnabled : ((VisualElement)control).IsEnabled;
+        static bool IsEnabled(Element control)
+        {
+            if (control is MenuItem item)
+                return item.IsEnabled;
+            for (var element = control; element != null; element = element.Parent)
+                if (element is VisualElement visual && !visual.IsEnabled)
+                    return false;
+            return true;
+        }
 
         static Dictionary<string, Element> Controls()
         {

@@ -341,12 +341,12 @@ namespace SFTP_Manager
             if(resetUI)
                 sftpView.FileSystemView.Items.Clear();
             await LockUIAsync().ConfigureAwait(false);
-            await ViewLoadingAsync().ConfigureAwait(false);
             try
             {
                 var address = await GetAddressAsync().ConfigureAwait(false);
                 if (address == null)
                     return;
+                await ViewLoadingAsync().ConfigureAwait(false);
                 // Anonymous login, when enabled in settings, overrides the stored credential for
                 // this connection only.
                 var credential = resources.Settings.AnnonymousLogin ? LoginPage.AnonymousCredential : this.credential;
