@@ -158,14 +158,14 @@ namespace Host
                     break;
                 case ListView list:
                     var rows = Rows(list);
-                    var row = rows.FindIndex(r => r.text == text);
+                    var row = FindRow(rows, text);
                     if (row >= 0)
                     {
                         list.NotifyRowTapped(row, rows[row].cell);
                         break;
                     }
                     var action = text.LastIndexOf(' ');
-                    row = action < 0 ? -1 : rows.FindIndex(r => r.text == text.Substring(0, action));
+                    row = action < 0 ? -1 : FindRow(rows, text.Substring(0, action));
                     var menuItem = row < 0 ? null : rows[row].cell.ContextActions.FirstOrDefault(i => i.Text == text.Substring(action + 1));
                     if (menuItem == null)
                         return "No row " + text + " in " + words[0] + ".";
@@ -175,6 +175,13 @@ namespace Host
                     return words[0] + " takes no input.";
             }
             return null;
+        }
+
+        /// <summary>The row whose text is the given one, else the first that starts with it and a space.</summary>
+        static int FindRow(List<(string text, Cell cell)> rows, string text)
+        {
+            var row = rows.FindIndex(r => r.text == text);
+            return row >= 0 ? row : rows.FindIndex(r => r.text.StartsWith(text + " "));
         }
 
         static bool IsEnabled(Element control)
