@@ -51,7 +51,7 @@ namespace Host
         /// <summary>
         /// Runs one line of input once the app is idle or shows the control that the line names
         /// (so that Cancel can be tapped while an operation runs), then waits until the app has
-        /// posted nothing for a while.
+        /// posted nothing for a while, or two seconds at most.
         /// </summary>
         public static void Enter(string line)
         {
@@ -64,7 +64,7 @@ namespace Host
                 WaitIdle(() => PlatformServices.Alert != null || (Controls().TryGetValue(words[0], out control) && IsEnabled(control)));
             while (PlatformServices.Alert == null && control != null && !IsEnabled(control) && DateTime.UtcNow < end);
             Ui.Invoke(() => Message = Act(line, words));
-            WaitIdle(() => false, false);
+            WaitIdle(null, false, 2);
         }
 
         /// <summary>
@@ -95,9 +95,9 @@ namespace Host
         /// Waits until ready() holds, or the app has posted nothing for a while and (when
         /// untilDone) shows no running activity indicator.
         /// </summary>
-        public static void WaitIdle(Func<bool> ready = null, bool untilDone = true)
+        public static void WaitIdle(Func<bool> ready = null, bool untilDone = true, double seconds = 120)
         {
-            var end = DateTime.UtcNow.AddMinutes(2);
+            var end = DateTime.UtcNow.AddSeconds(seconds);
             while (DateTime.UtcNow < end)
             {
                 Thread.Sleep(50);

@@ -24,7 +24,7 @@ namespace SFTPManager.Tests
             Properties = properties ?? Path.GetTempFileName() + ".xml";
             Storage = Directory.CreateTempSubdirectory().FullName;
             Remote = Path.Combine(Home, "t-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            Directory.CreateDirectory(Remote);
+            Make(Remote);
             Environment.SetEnvironmentVariable("SFTP_MANAGER_PROPERTIES", Properties);
             Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", Storage);
             Screen.Start(() => new SFTP_Manager.App());
@@ -46,6 +46,18 @@ namespace SFTPManager.Tests
             return Screen.Show();
         }
 
+        /// <summary>Waits until the screen shows the given text, and returns it.</summary>
+        public string WaitFor(string text)
+        {
+            var screen = Host.Screen.Show();
+            for (var i = 0; i < 200 && !screen.Contains(text); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+                screen = Host.Screen.Show();
+            }
+            return screen;
+        }
+
         /// <summary>Logs in with the SFTP user and opens this session's remote folder.</summary>
         public string Open()
         {
@@ -54,9 +66,10 @@ namespace SFTPManager.Tests
             return Do("entryAddress sftp://127.0.0.1", "listView " + RemoteName);
         }
 
-        /// <summary>Makes files (content: their name) and folders (ending in /) under a root, owned by the SFTP user.</summary>
+        /// <summary>Makes a root with files (content: their name) and folders (ending in /), owned by the SFTP user.</summary>
         public static void Make(string root, params string[] entries)
         {
+            Directory.CreateDirectory(root);
             foreach (var entry in entries)
             {
                 var path = Path.Combine(root, entry);
@@ -73,6 +86,7 @@ namespace SFTPManager.Tests
             Screen.WaitIdle();
             Screen.Sleep();
             Directory.Delete(Remote, true);
+            Directory.Delete(Storage, true);
         }
     }
 }

@@ -32,7 +32,11 @@ namespace SFTP_Manager.Utilities
 
         private static void CopyStream(Stream source, Stream destination, long length, LoadingView loadingView, CancellationToken token)
         {
-            var progress = new LoadingDataProgress((s, e) => Device.BeginInvokeOnMainThread(() => loadingView.ProgressText = $"{e.Progress:0}%"));
+            var progress = new LoadingDataProgress((s, e) => Device.BeginInvokeOnMainThread(() =>
+            {
+                loadingView.IsProgressTextVisible = true;
+                loadingView.ProgressText = $"{e.Progress:0}%";
+            }));
             var buffer = new byte[BufferSize];
             long loadingBytes = 0;
             int count;
