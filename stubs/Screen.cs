@@ -38,7 +38,13 @@ namespace Host
             PlatformServices.Init();
             PlatformServices.Alert = null;
             Message = null;
-            Ui.Invoke(() => createApp().SendStart());
+            Ui.Invoke(() =>
+            {
+                var app = createApp();
+                // As a platform does once it shows the page; Page.DisplayAlert waits for it.
+                app.MainPage.IsPlatformEnabled = true;
+                app.SendStart();
+            });
             WaitIdle();
         }
 
