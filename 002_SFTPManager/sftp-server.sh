@@ -26,8 +26,9 @@ KbdInteractiveAuthentication no
 UsePAM no
 Subsystem sftp internal-sftp
 CONFIG
-if [ -f "$dir/sshd.pid" ] && kill -0 "$(cat "$dir/sshd.pid")" 2>/dev/null; then
-    kill -HUP "$(cat "$dir/sshd.pid")"
+pid=$(cat "$dir/sshd.pid" 2>/dev/null || true)
+if [ -n "$pid" ] && [ "$(cat "/proc/$pid/comm" 2>/dev/null)" = sshd ]; then
+    kill -HUP "$pid"
 else
     /usr/sbin/sshd -f "$dir/sshd_config"
 fi

@@ -38,7 +38,7 @@ namespace Host
             thread.Start();
         }
 
-        public static PlatformServices Current { get; private set; }
+        public static new PlatformServices Current { get; private set; }
         public static AlertArguments Alert { get; set; }
         public DateTime LastActivity { get; private set; } = DateTime.UtcNow;
         public bool IsQueueEmpty => pending == 0;

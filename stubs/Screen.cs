@@ -84,7 +84,7 @@ namespace Host
             Ui.Invoke(() =>
             {
                 var page = Application.Current.MainPage;
-                var visible = page is MasterDetailPage m ? m.Detail : page;
+                var visible = page is FlyoutPage m ? m.Detail : page;
                 visible = visible is NavigationPage n ? n.CurrentPage : visible;
                 if (Message != null)
                     text.AppendLine(Message);
