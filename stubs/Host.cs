@@ -47,6 +47,9 @@ namespace Host
         {
             if (Current != null)
                 return;
+            // SSH.NET and the app block pool threads while they wait for the server; a phone's
+            // pool grows at once, this one would add a thread a second.
+            ThreadPool.SetMinThreads(32, 32);
             Device.PlatformServices = Current = new PlatformServices();
             DependencyService.Register<IDeserializer, PropertiesFile>();
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
