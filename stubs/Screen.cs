@@ -131,7 +131,6 @@ namespace Host
                 if (line != alert.Accept && line != alert.Cancel)
                     return "Answer the alert with one of its buttons.";
                 PlatformServices.Alert = null;
-            Message = null;
                 alert.SetResult(line == alert.Accept);
                 return null;
             }
@@ -200,6 +199,8 @@ namespace Host
             return true;
         }
 
+        static string Disabled(Element control) => IsEnabled(control) ? "" : " (disabled)";
+
         static Dictionary<string, Element> Controls()
         {
             var controls = new Dictionary<string, Element>();
@@ -230,7 +231,7 @@ namespace Host
             if (element == null || (element is VisualElement visual && !visual.IsVisible))
                 return;
             var name = element.StyleId;
-            var state = element is MenuItem || element is VisualElement ? (IsEnabled(element) ? "" : " (disabled)") : "";
+            var state = Disabled(element);
             switch (element)
             {
                 case Label label:
@@ -258,7 +259,7 @@ namespace Host
                     return;
                 case Page page:
                     foreach (var item in page.ToolbarItems.Where(i => i.StyleId != null))
-                        visit(item, $"{item.StyleId} [{item.Text}]{(item.IsEnabled ? "" : " (disabled)")}");
+                        visit(item, $"{item.StyleId} [{item.Text}]{Disabled(item)}");
                     break;
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
