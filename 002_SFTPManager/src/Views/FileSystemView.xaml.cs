@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -20,8 +21,12 @@ namespace SFTP_Manager.Views
             listView.ItemsSource = Items;
             SelectedItems.CollectionChanged += (s, e) =>
             {
-                foreach (var item in Items)
-                    item.IsSelected = SelectedItems.Contains(item);
+                // Clear gives no old items, so every row is let go.
+                var oldItems = e.Action == NotifyCollectionChangedAction.Reset ? Items : e.OldItems;
+                foreach (FileSystemItem item in oldItems ?? Array.Empty<FileSystemItem>())
+                    item.IsSelected = false;
+                foreach (FileSystemItem item in e.NewItems ?? Array.Empty<FileSystemItem>())
+                    item.IsSelected = true;
             };
         }
 
