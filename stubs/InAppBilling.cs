@@ -2,8 +2,11 @@
 // purchases, and a purchase gives null. Only code among the tests may put a paid one in Current.
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Plugin.InAppBilling.Abstractions;
+
+[assembly: InternalsVisibleTo("SFTPManager.Tests")]
 
 namespace Plugin.InAppBilling.Abstractions
 {
@@ -28,7 +31,7 @@ namespace Plugin.InAppBilling
 {
     public static class CrossInAppBilling
     {
-        public static IInAppBilling Current { get; set; } = new UnpaidBilling();
+        public static IInAppBilling Current { get; internal set; } = new UnpaidBilling();
 
         class UnpaidBilling : IInAppBilling
         {

@@ -24,8 +24,7 @@ namespace SFTPManager.Tests
         public void AddressButtonConnectsToo()
         {
             using var app = new AppSession();
-            app.Do("entryUserName " + AppSession.User, "entryPassword " + AppSession.Password, "buttonOk");
-            app.Do("entryAddress sftp://127.0.0.1");
+            Assert.DoesNotContain("- " + app.RemoteName, app.Open());
 
             var screen = app.Do("buttonAddress");
 
@@ -54,6 +53,7 @@ namespace SFTPManager.Tests
 
             Assert.Contains("toolBarButtonCreateFolder [Create folder] (disabled)", screen);
             Assert.DoesNotContain("labelMessage", screen);
+            Assert.DoesNotContain("(working)", screen);
         }
     }
 }

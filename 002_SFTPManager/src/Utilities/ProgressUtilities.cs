@@ -1,5 +1,6 @@
 using Renci.SshNet;
 using SFTP_Manager.Views;
+using System;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -35,7 +36,7 @@ namespace SFTP_Manager.Utilities
             var progress = new LoadingDataProgress((s, e) => Device.BeginInvokeOnMainThread(() =>
             {
                 loadingView.IsProgressTextVisible = true;
-                loadingView.ProgressText = $"{e.Progress:0}%";
+                loadingView.ProgressText = String.Format("{0:0}%", e.Progress);
             }));
             var buffer = new byte[BufferSize];
             long loadingBytes = 0;
