@@ -86,7 +86,11 @@ namespace System.Net
                     byte tmp;
                     int tmpReadCount = 0;
 
-                    tmp = (byte)Stream.ReadByte();
+                    int value = Stream.ReadByte();
+                    if (value == -1)
+                        throw new IOException("Failed to read byte");
+
+                    tmp = (byte)value;
                     tmpReadCount++;
                     readCount++;
                     lastRead.Add(tmp);
@@ -170,6 +174,8 @@ namespace System.Net
                         tmpSize = remaindSize;
 
                     int tmpReadCount = Stream.Read(buffer, 0, tmpSize);
+                    if (tmpReadCount == 0 && remaindSize > 0)
+                        throw new IOException("Failed to read data");
 
                     readCount += tmpReadCount;
                     var tmp = new byte[tmpReadCount];
@@ -318,6 +324,8 @@ namespace System.Net
                         tmpSize = (int)remaindSize;
 
                     int tmpReadCount = Stream.Read(buffer, 0, tmpSize);
+                    if (tmpReadCount == 0 && remaindSize > 0)
+                        throw new IOException("Failed to read data");
 
                     readCount += tmpReadCount;
                     var tmp = new byte[tmpReadCount];
@@ -343,7 +351,7 @@ namespace System.Net
         {
             lock (_locker)
             {
-                var fs = new System.IO.FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
+                var fs = new System.IO.FileStream(path, FileMode.Create, FileAccess.Write);
 
                 try
                 {

@@ -23,7 +23,7 @@ namespace System.Net
             lock (_locker)
             {
                 if (!Stream.CanWrite)
-                    new IOException("Write operation is not supported");
+                    throw new IOException("Write operation is not supported");
 
                 Stream.WriteByte(value);
 
@@ -45,7 +45,7 @@ namespace System.Net
             lock (_locker)
             {
                 if (!Stream.CanWrite)
-                    new IOException("Write operation is not supported");
+                    throw new IOException("Write operation is not supported");
 
                 Stream.Write(data, offset, count);
 
@@ -73,7 +73,7 @@ namespace System.Net
             lock (_locker)
             {
                 if (!Stream.CanWrite)
-                    new IOException("Write operation is not supported");
+                    throw new IOException("Write operation is not supported");
 
                 Stream.Write(data, 0, data.Length);
 
@@ -95,13 +95,16 @@ namespace System.Net
             lock (_locker)
             {
                 if (!Stream.CanWrite)
-                    new IOException("Write operation is not supported");
+                    throw new IOException("Write operation is not supported");
 
                 int tmp = 0;
                 while (true)
                 {
                     bool find = false;
-                    if (before.Length != 0 && data[tmp] == before[0] && tmp < data.Length)
+                    if (tmp == data.Length)
+                        break;
+
+                    if (before.Length != 0 && tmp + before.Length <= data.Length && data[tmp] == before[0])
                     {
                         find = true;
                         for (int i = 1; i < before.Length; i++)
@@ -221,7 +224,7 @@ namespace System.Net
             lock (_locker)
             {
                 if (!Stream.CanWrite)
-                    new IOException("Write operation is not supported");
+                    throw new IOException("Write operation is not supported");
 
                 if (!stream.CanRead)
                     new IOException("Read operation is not supported");
@@ -232,7 +235,9 @@ namespace System.Net
                     byte[] tmp = new byte[_bufferSize];
                     int tmpWriteCount = 0;
 
-                    tmpWriteCount = stream.Read(tmp, 0, tmp.Length);
+                    tmpWriteCount = stream.Read(tmp, 0, (int)Math.Min(tmp.Length, length - writeCount));
+                    if (tmpWriteCount == 0 && writeCount < length)
+                        throw new IOException("Failed to read data");
 
                     byte[] data = new byte[tmpWriteCount];
                     Array.Copy(tmp, data, tmpWriteCount);

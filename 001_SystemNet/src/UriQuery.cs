@@ -95,9 +95,9 @@ namespace System.Net
             {
                 response += pair.Key + "=" + pair.Value + "&";
             }
-            // Trimming '?' makes an empty query give "" rather than "?". Nothing is URL-encoded
-            // here or decoded in Parse.
-            return response.TrimEnd('&', '?');
+            // Only the last '&', or the '?' of an empty query, is cut: an empty query gives ""
+            // rather than "?". Nothing is URL-encoded here or decoded in Parse.
+            return response.Substring(0, response.Length - 1);
         }
     }
 }

@@ -41,6 +41,7 @@ namespace SystemNet.Tests
         public async Task ReaderWritesAGivenLengthIntoAFile()
         {
             var path = Path.GetTempFileName();
+            File.WriteAllText(path, "an older and longer file");
             var reader = new NetworkReader(new MemoryStream(Bytes("content and more")));
 
             await reader.ReadToFileAsync(path, 7);
@@ -68,10 +69,13 @@ namespace SystemNet.Tests
             server.Wait();
         }
 
-        [Fact]
-        public void ReadByteAtTheEndOfTheStreamThrows()
+        [Fact(Timeout = 10000)]
+        public async Task ReadingPastTheEndOfTheStreamThrows()
         {
             Assert.Throws<IOException>(() => new NetworkReader(new MemoryStream()).ReadByte());
+            await Assert.ThrowsAsync<IOException>(() => new NetworkReader(new MemoryStream(Bytes("no end"))).ReadLineAsync());
+            await Assert.ThrowsAsync<IOException>(() => new NetworkReader(new MemoryStream(Bytes("abc"))).ReadAsync(5));
+            await Assert.ThrowsAsync<IOException>(() => new NetworkReader(new MemoryStream(Bytes("abc"))).ReadToStreamAsync(new MemoryStream(), 5));
         }
     }
 }

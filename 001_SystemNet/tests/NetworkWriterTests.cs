@@ -24,12 +24,33 @@ namespace SystemNet.Tests
             await writer.WriteLineAsync("line");
             writer.WriteText("text");
             writer.WriteTextBefore("before;after", ";");
-            writer.WriteFromStream(new MemoryStream(Bytes("stream")), 6);
+            writer.WriteFromStream(new MemoryStream(Bytes("stream and more")), 6);
             await writer.WriteFromFileAsync(path);
 
             Assert.Equal("ABline\r\ntextbeforestreamfile", System.Text.Encoding.UTF8.GetString(stream.ToArray()));
             Assert.All(events.FindAll(e => e.TotalBytes == 6), e => Assert.True(e.IsFinish));
             Assert.Equal(4, events[^1].LoadingBytes);
+        }
+
+        [Fact]
+        public void WriteBeforeWithoutTheMarkerWritesAllTheText()
+        {
+            var stream = new MemoryStream();
+            var writer = new NetworkWriter(stream);
+
+            writer.WriteTextBefore("no marker;", "|");
+            writer.WriteTextBefore("ends with half\r", "\r\n");
+            writer.WriteTextBefore(";empty marker", "");
+
+            Assert.Equal("no marker;ends with half\r;empty marker", System.Text.Encoding.UTF8.GetString(stream.ToArray()));
+        }
+
+        [Fact(Timeout = 10000)]
+        public async Task WriteFromAStreamThatEndsEarlyThrows()
+        {
+            var writer = new NetworkWriter(new MemoryStream());
+
+            await Assert.ThrowsAsync<IOException>(() => writer.WriteFromStreamAsync(new MemoryStream(Bytes("abc")), 5));
         }
 
         [Fact]
