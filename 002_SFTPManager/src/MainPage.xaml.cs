@@ -254,15 +254,17 @@ namespace SFTP_Manager
         {
             await OnMainThreadAsync(() =>
             {
+                var isLocked = !gridToolBar.IsEnabled;
                 IsGestureEnabled = false;
                 gridToolBar.IsEnabled = false;
                 buttonAddress.IsEnabled = false;
                 entryAddress.IsEnabled = false;
 
-                // The paste state is saved before the button is disabled. UnlockUIAsync restores
-                // Paste from this value, so swapping these two lines would lose a pending copy or
-                // cut.
-                sftpClientMetadata.PasteButtonState = toolBarButtonPaste.IsEnabled;
+                // The paste state is saved before the button is disabled, and only by the first of
+                // nested locks (NavigateAsync inside an action). UnlockUIAsync restores Paste from
+                // this value, so saving the disabled state would lose a pending copy or cut.
+                if (!isLocked)
+                    sftpClientMetadata.PasteButtonState = toolBarButtonPaste.IsEnabled;
                 toolBarButtonCreateFolder.IsEnabled = false;
                 toolBarButtonCopy.IsEnabled = false;
                 toolBarButtonCut.IsEnabled = false;
@@ -350,7 +352,10 @@ namespace SFTP_Manager
                 // Anonymous login, when enabled in settings, overrides the stored credential for
                 // this connection only.
                 var credential = resources.Settings.AnnonymousLogin ? LoginPage.AnonymousCredential : this.credential;
+                var previousClient = sftpClient;
                 sftpClient = await ConnectAsync(address, credential).ConfigureAwait(false);
+                // The replaced client's session is closed once the new one is connected.
+                previousClient?.Dispose();
                 // After connecting, the browser opens the server's current directory rather than
                 // the path in the typed address.
                 await NavigateAsync(this.sftpClient.GetCurrentDirectory()).ConfigureAwait(false);
@@ -783,21 +788,7 @@ namespace SFTP_Manager
                 var response = await ViewCreateFolderPageAsync().ConfigureAwait(false);
                 if (response.result != CreateFolderPage.ButtonType.Ok)
                     return;
-                // The folder is added to the list before the server call. The new entry therefore
-                // appears even if CreateDirectory then fails.
                 var path = NetworkResource.GetFullPath(sftpClientMetadata.Path, response.folderName);
-                await OnMainThreadAsync(() =>
-                {
-                    var name = new Binding(".");
-                    var renameCommand = new MenuItem();
-                    renameCommand.SetBinding(MenuItem.CommandParameterProperty, name);
-                    renameCommand.Text = "Rename";
-                    renameCommand.Clicked += menuItemRename_Clicked;
-                    var item = FileSystemItem.Folder(path);
-                    item.ContextMenuItems.Add(renameCommand);
-                    sftpView.FileSystemView.Items.Add(item);
-                }).ConfigureAwait(false);
-
                 await LockUIAsync().ConfigureAwait(false);
                 await ViewLoadingAsync().ConfigureAwait(false);
                 await LockUILoadingAsync().ConfigureAwait(false);
@@ -805,6 +796,18 @@ namespace SFTP_Manager
                 {
                     await OnMainThreadAsync(() => loadingView.ProcessingText = path).ConfigureAwait(false);
                     await Task.Run(() => sftpClient.CreateDirectory(path)).ConfigureAwait(false);
+                    // The folder is added to the list only once the server has made it.
+                    await OnMainThreadAsync(() =>
+                    {
+                        var name = new Binding(".");
+                        var renameCommand = new MenuItem();
+                        renameCommand.SetBinding(MenuItem.CommandParameterProperty, name);
+                        renameCommand.Text = "Rename";
+                        renameCommand.Clicked += menuItemRename_Clicked;
+                        var item = FileSystemItem.Folder(path);
+                        item.ContextMenuItems.Add(renameCommand);
+                        sftpView.FileSystemView.Items.Add(item);
+                    }).ConfigureAwait(false);
                     await UnlockUICancelAsync().ConfigureAwait(false);
                     await ViewPageAsync(navigationPage).ConfigureAwait(false);
                     await OnMainThreadAsync(() => frameContent.Content = sftpView).ConfigureAwait(false);

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Net.NetworkInformation;
 using Xunit;
 
 namespace SFTPManager.Tests
@@ -26,12 +28,17 @@ namespace SFTPManager.Tests
             using var app = new AppSession();
             app.Open();
             AppSession.Make(app.Remote, "new.txt");
+            var connections = SftpConnections();
 
             var screen = app.Do("appBarButtonRefresh");
 
             Assert.Contains($"entryAddress: \"sftp://127.0.0.1{AppSession.Home}\"", screen);
             Assert.Contains("- new.txt 7", app.Do("listView " + app.RemoteName));
+            Assert.Equal(connections, SftpConnections());
         }
+
+        static int SftpConnections() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+            .Count(c => c.RemoteEndPoint.Port == 22 && c.State == TcpState.Established);
 
         [Fact]
         public void SelectModeMarksTappedRowsAndSelectAllMarksEveryRow()

@@ -1,5 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
+using Host;
+using Xamarin.Forms;
 using Xunit;
 
 namespace SFTPManager.Tests
@@ -64,7 +67,25 @@ namespace SFTPManager.Tests
 
             Assert.Equal("old.txt", File.ReadAllText(Path.Combine(app.Remote, "new.txt")));
             Assert.True(Directory.Exists(Path.Combine(app.Remote, "e")));
-            Assert.Contains("labelMessage: The path already exists.", app.Do("listView new.txt Rename", "entryNewName taken.txt"));
+
+            // Two quick taps on OK, both before the page is disabled: the first one counts.
+            app.Do("listView new.txt Rename");
+            var error = Console.Error;
+            var errors = new StringWriter();
+            Console.SetError(errors);
+            PlatformServices.Current.Invoke(() =>
+            {
+                var page = ((FlyoutPage)Application.Current.MainPage).Detail;
+                page.FindByName<Entry>("entryNewName").Text = "twice.txt";
+                var ok = (IButtonController)page.FindByName<Button>("buttonOk");
+                ok.SendClicked();
+                ok.SendClicked();
+            });
+            Screen.WaitIdle();
+            Console.SetError(error);
+            Assert.True(File.Exists(Path.Combine(app.Remote, "twice.txt")));
+            Assert.DoesNotContain("InvalidOperationException", errors.ToString());
+            Assert.Contains("labelMessage: The path already exists.", app.Do("listView twice.txt Rename", "entryNewName taken.txt"));
         }
 
         [Fact]

@@ -9,8 +9,8 @@ namespace SFTP_Manager.Pages
     public partial class RenamePage : ContentPage
 	{
         /// <summary>
-        /// Completed once by whichever handler runs first; a second SetResult on it throws
-        /// InvalidOperationException, so the page is disabled before the result is set.
+        /// Completed once by whichever handler runs first; a later tap, queued before the page
+        /// was disabled, leaves it as it is.
         /// </summary>
         TaskCompletionSource<ButtonType> taskCompletionSource = new TaskCompletionSource<ButtonType>();
 
@@ -65,7 +65,7 @@ namespace SFTP_Manager.Pages
                 this.NewName = (this.entryNewName.Text ?? string.Empty).Trim();
             }).ConfigureAwait(false);
 
-            taskCompletionSource.SetResult(ButtonType.Ok);
+            taskCompletionSource.TrySetResult(ButtonType.Ok);
         }
 
 
@@ -77,7 +77,7 @@ namespace SFTP_Manager.Pages
            }).ConfigureAwait(false);
 
             // Cancel leaves NewName unchanged from its earlier value.
-            taskCompletionSource.SetResult(ButtonType.Cancel);
+            taskCompletionSource.TrySetResult(ButtonType.Cancel);
         }
 
         async void buttonOk_Clicked(object sender, EventArgs e)
@@ -88,7 +88,7 @@ namespace SFTP_Manager.Pages
                 this.NewName = (this.entryNewName.Text ?? string.Empty).Trim();
             }).ConfigureAwait(false);
 
-            taskCompletionSource.SetResult(ButtonType.Ok);
+            taskCompletionSource.TrySetResult(ButtonType.Ok);
         }
 
         public enum ButtonType
