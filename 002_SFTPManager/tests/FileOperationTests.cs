@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Host;
 using Xamarin.Forms;
 using Xunit;
 
@@ -73,7 +72,7 @@ namespace SFTPManager.Tests
             var error = Console.Error;
             var errors = new StringWriter();
             Console.SetError(errors);
-            PlatformServices.Current.Invoke(() =>
+            Host.PlatformServices.Current.Invoke(() =>
             {
                 var page = ((FlyoutPage)Application.Current.MainPage).Detail;
                 page.FindByName<Entry>("entryNewName").Text = "twice.txt";
@@ -81,7 +80,7 @@ namespace SFTPManager.Tests
                 ok.SendClicked();
                 ok.SendClicked();
             });
-            Screen.WaitIdle();
+            Host.Screen.WaitIdle();
             Console.SetError(error);
             Assert.True(File.Exists(Path.Combine(app.Remote, "twice.txt")));
             Assert.DoesNotContain("InvalidOperationException", errors.ToString());
