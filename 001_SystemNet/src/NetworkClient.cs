@@ -94,7 +94,7 @@ namespace System.Net
                 _socket.SendTimeout = _timeout;
                 try
                 {
-                    _socket.Connect(host, (int)port);
+                    _socket.Connect(host, port);
                 }
                 catch (Exception e)
                 {

@@ -56,7 +56,7 @@ namespace System.Net
                 int readCount = Stream.Read(data, offset, count);
 
                 if (ReadData != null)
-                    ReadData(this, new LoadingDataEventArgs(readCount, (long)readCount));
+                    ReadData(this, new LoadingDataEventArgs(readCount, readCount));
 
                 return readCount;
             }
@@ -83,17 +83,12 @@ namespace System.Net
 
                 do
                 {
-                    byte tmp;
-                    int tmpReadCount = 0;
-
                     int value = Stream.ReadByte();
                     if (value == -1)
                         throw new IOException("Failed to read byte");
 
-                    tmp = (byte)value;
-                    tmpReadCount++;
                     readCount++;
-                    lastRead.Add(tmp);
+                    lastRead.Add((byte)value);
 
                     // The delimiter is found when the bytes read so far end with it.
                     find = before.Length > 0 && lastRead.Count >= before.Length;
@@ -101,7 +96,7 @@ namespace System.Net
                         find = lastRead[lastRead.Count - before.Length + i] == before[i];
 
                     if (ReadData != null)
-                        ReadData(this, new LoadingDataEventArgs(tmpReadCount, readCount));
+                        ReadData(this, new LoadingDataEventArgs(1, readCount));
 
                 } while (!find);
 
@@ -130,7 +125,7 @@ namespace System.Net
                 List<byte> data = new List<byte>();
                 do
                 {
-                    int tmpReadCount = Stream.Read(buffer, 0, buffer.Length); ;
+                    int tmpReadCount = Stream.Read(buffer, 0, buffer.Length);
 
                     readCount += tmpReadCount;
                     var tmp = new byte[tmpReadCount];

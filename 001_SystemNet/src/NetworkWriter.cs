@@ -233,9 +233,7 @@ namespace System.Net
                 do
                 {
                     byte[] tmp = new byte[_bufferSize];
-                    int tmpWriteCount = 0;
-
-                    tmpWriteCount = stream.Read(tmp, 0, (int)Math.Min(tmp.Length, length - writeCount));
+                    int tmpWriteCount = stream.Read(tmp, 0, (int)Math.Min(tmp.Length, length - writeCount));
                     if (tmpWriteCount == 0 && writeCount < length)
                         throw new IOException("Failed to read data");
 
@@ -247,7 +245,7 @@ namespace System.Net
                     writeCount += tmpWriteCount;
 
                     if (WriteData != null)
-                        WriteData(this, new LoadingDataEventArgs(data.Length, (long)writeCount, length));
+                        WriteData(this, new LoadingDataEventArgs(data.Length, writeCount, length));
 
                 } while (writeCount < length);
             }
