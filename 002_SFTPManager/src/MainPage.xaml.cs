@@ -799,9 +799,8 @@ namespace SFTP_Manager
                     // The folder is added to the list only once the server has made it.
                     await OnMainThreadAsync(() =>
                     {
-                        var name = new Binding(".");
                         var renameCommand = new MenuItem();
-                        renameCommand.SetBinding(MenuItem.CommandParameterProperty, name);
+                        renameCommand.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
                         renameCommand.Text = "Rename";
                         renameCommand.Clicked += menuItemRename_Clicked;
                         var item = FileSystemItem.Folder(path);
@@ -1113,10 +1112,9 @@ namespace SFTP_Manager
         {
             try
             {
-                var response = await ViewOpenFilePageAsync().ConfigureAwait(false);
-                if (response == null)
+                var selectedItems = await ViewOpenFilePageAsync().ConfigureAwait(false);
+                if (selectedItems == null)
                     return;
-                var selectedItems = response;
                 if (selectedItems?.Count <= 0)
                     return;
 
@@ -1184,10 +1182,9 @@ namespace SFTP_Manager
         {
             try
             {
-                var response = await ViewOpenFolderPageAsync().ConfigureAwait(false);
-                if (response == null)
+                var folder = await ViewOpenFolderPageAsync().ConfigureAwait(false);
+                if (folder == null)
                     return;
-                var folder = response;
                 if (folder.Type != FileSystemItem.ItemType.Folder)
                     throw new InvalidOperationException();
 

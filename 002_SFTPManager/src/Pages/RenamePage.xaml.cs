@@ -25,8 +25,7 @@ namespace SFTP_Manager.Pages
         {
             // ConfigureAwait(false) lets the caller resume off the UI thread, so callers must
             // marshal UI work themselves.
-            var result = await taskCompletionSource.Task.ConfigureAwait(false);
-            return result;
+            return await taskCompletionSource.Task.ConfigureAwait(false);
         }
 
 
