@@ -26,10 +26,9 @@ KbdInteractiveAuthentication no
 UsePAM no
 Subsystem sftp internal-sftp
 CONFIG
-pid=$(cat "$dir/sshd.pid" 2>/dev/null || true)
-if [ -n "$pid" ] && [ "$(cat "/proc/$pid/comm" 2>/dev/null)" = sshd ]; then
-    kill -HUP "$pid"
-else
-    /usr/sbin/sshd -f "$dir/sshd_config"
-fi
+# A listener left by an earlier run may live in another network namespace, where reloading it
+# would serve nothing here: stop every listener of this config and start one here.
+pkill -f "sshd -f $dir/sshd_config" || true
+while pgrep -f "sshd -f $dir/sshd_config" >/dev/null; do sleep 0.1; done
+/usr/sbin/sshd -f "$dir/sshd_config"
 echo "sshd on 127.0.0.1:22, user $user"
