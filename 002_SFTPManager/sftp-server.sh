@@ -28,7 +28,8 @@ Subsystem sftp internal-sftp
 CONFIG
 # A listener left by an earlier run may live in another network namespace, where reloading it
 # would serve nothing here: stop every listener of this config and start one here.
-pkill -f "sshd -f $dir/sshd_config" || true
-while pgrep -f "sshd -f $dir/sshd_config" >/dev/null; do sleep 0.1; done
+listener="sshd -f $dir/sshd_config"
+pkill -f "$listener" || true
+while pgrep -f "$listener" >/dev/null; do sleep 0.1; done
 /usr/sbin/sshd -f "$dir/sshd_config"
 echo "sshd on 127.0.0.1:22, user $user"
